@@ -1,0 +1,16 @@
+using System;
+using System.Windows.Forms;
+namespace WinFormsParallaxEditor
+{
+    internal static class Program
+    {
+        [STAThread]
+        static void Main()
+        {
+            Application.EnableVisualStyles();
+            // Must run before any window is created, or it throws.
+            Application.SetCompatibleTextRenderingDefault(false);
+            Application.Run(new MainFormClean());
+        }
+    }
+}

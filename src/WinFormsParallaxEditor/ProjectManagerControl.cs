@@ -104,6 +104,7 @@ rightPanel.Controls.Add(previewsPanel);
             leftPanel.Controls.AddRange(new Control[] { lblProjectName, txtProjectName, btnCreate });
             leftPanel.Controls.Add(lblEngine);
             leftPanel.Controls.Add(orbitSelectorPanel);
+            leftPanel.Controls.Add(depthSelectorPanel);
 
             // The depth selector sits at Top 100 with Height 80, so its Bottom is 180 and the
             // button row starts at 200.

@@ -105,17 +105,17 @@ namespace WinFormsParallaxEditor
             switch (mode)
             {
                 case BlendMode.Add:
-                    GL.BlendFunc(BlendingFactor.One, BlendingFactor.One);
+                    GL.BlendFunc(BlendingFactorSrc.One, BlendingFactorDest.One);
                     break;
                 case BlendMode.Multiply:
-                    GL.BlendFunc(BlendingFactor.DstColor, BlendingFactor.Zero);
+                    GL.BlendFunc(BlendingFactorSrc.DstColor, BlendingFactorDest.Zero);
                     break;
                 case BlendMode.Screen:
-                    GL.BlendFunc(BlendingFactor.One, BlendingFactor.OneMinusDstColor);
+                    GL.BlendFunc(BlendingFactorSrc.One, BlendingFactorDest.OneMinusDstColor);
                     break;
                 case BlendMode.Normal:
                 default:
-                    GL.BlendFunc(BlendingFactor.SrcAlpha, BlendingFactor.OneMinusSrcAlpha);
+                    GL.BlendFunc(BlendingFactorSrc.SrcAlpha, BlendingFactorDest.OneMinusSrcAlpha);
                     break;
             }
         }
@@ -164,7 +164,7 @@ namespace WinFormsParallaxEditor
             if (camera.OrbitEnabled && layers.Count > 0 && !CameraAnimationManager.IsAnimating)
             {
                 float zOrbit;
-                if (camera.CurrentOrbitMode == CameraSettings.OrbitMode.AroundLayer)
+                if (camera.CurrentOrbitMode == CameraSettings.OrbitMode.Layer)
                 {
                     // An out-of-range index is clamped to the first or last layer. Depth is
                     // negated to match the layer's z from ComputeLayerTransform, so the pivot sits

@@ -164,7 +164,7 @@ namespace WinFormsParallaxEditor
             GL.UseProgram(_shader);
             GL.Disable(EnableCap.DepthTest);
             GL.Enable(EnableCap.Blend);
-            GL.BlendFunc(BlendingFactor.SrcAlpha, BlendingFactor.OneMinusSrcAlpha);
+            GL.BlendFunc(BlendingFactorSrc.SrcAlpha, BlendingFactorDest.OneMinusSrcAlpha);
 
             int verticesPerQuad = 4;
             // Each quad uses 4 vertices of 6 floats, which is 24 floats.

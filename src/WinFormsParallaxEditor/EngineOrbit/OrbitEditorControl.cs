@@ -822,7 +822,7 @@ namespace WinFormsParallaxEditor.EngineOrbit
             pitchDeg = _anchorPitch + targetPitchDeltaDeg;
 
             // Pitch is held within ±89 degrees. Yaw has no limit.
-            pitchDeg = WinFormsParallaxEditor.Managers.Utils.Clamp(pitchDeg, -89f, 89f);
+            pitchDeg = Utils.Clamp(pitchDeg, -89f, 89f);
 
             glControl.Invalidate();
         }
@@ -902,6 +902,7 @@ namespace WinFormsParallaxEditor.EngineOrbit
 
             // Load project
             projectMetadata = Utils.LoadProject(projectPath);
+            layerManager = new LayerManager(this, tabsManager, glControl, layers, projectMetadata);
 
             // Clear layers
             tabsManager.LayerList.Controls.Clear();

@@ -8,7 +8,7 @@ namespace WinFormsParallaxEditor.Shared
         public static extern bool ReleaseCapture();
 
         [DllImport("user32.dll")]
-        public static extern int SendMessage(System.IntPtr hWnd, int Msg, int wParam, int lParam);
+        public static extern int SendMessage(System.IntPtr hWnd, int Msg, System.IntPtr wParam, System.IntPtr lParam);
 
         /// <summary>
         /// Sending WM_NCLBUTTONDOWN with HTCAPTION after ReleaseCapture makes Windows handle a

@@ -119,6 +119,12 @@ namespace WinFormsParallaxEditor.Tests
             return seen;
         }
 
+        /// <summary>Raises Click on a control that is not a button, as a mouse click would.</summary>
+        public static void ClickControl(Control control)
+        {
+            typeof(Control).GetMethod("OnClick", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(control, new object[] { EventArgs.Empty });
+        }
+
         /// <summary>Clicks the button with this text on the next form that has one.</summary>
         public static List<string> Click(string button, Action<Form> fill = null)
         {

@@ -37,10 +37,12 @@ namespace WinFormsParallaxEditor.UI.Tabs
                 socialUrls[network] = url;
             }
 
+            // The top padding clears the 30 px tab bar that the side panel docks over every tab,
+            // as the spacers of the other tabs do.
             var panel = new DoubleBufferedPanel
             {
                 Dock = DockStyle.Top,
-                Padding = new Padding(7),
+                Padding = new Padding(7, 37, 7, 7),
                 BackColor = ColorTranslator.FromHtml("#252525")
             };
             // Rows docked Top stack upward as they are added, so the last row goes in first.

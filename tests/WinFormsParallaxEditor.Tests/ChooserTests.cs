@@ -1,0 +1,97 @@
+using System.Drawing;
+using System.Drawing.Imaging;
+using System.IO;
+using System.Windows.Forms;
+using WinFormsParallaxEditor.Shared;
+using WinFormsParallaxEditor.UI;
+using Xunit;
+
+namespace WinFormsParallaxEditor.Tests
+{
+    public class ChooserTests
+    {
+        public ChooserTests() => Ui.ResetUserFolders();
+
+        private static ProjectManagerControl CreateFromChooser(MainFormClean form, string name, string engineLabel)
+        {
+            var chooser = Ui.Find<ProjectManagerControl>(form);
+            Ui.Find<TextBox>(chooser).Text = name;
+            Ui.ClickControl(Ui.Find<Label>(chooser, l => l.Text == engineLabel));
+            chooser.CreateButton.PerformClick();
+            return chooser;
+        }
+
+        [Fact]
+        public void CreatingAnOrbitProjectMakesItsFolderAndOpensTheEditor()
+        {
+            using (var form = Ui.Start())
+            {
+                CreateFromChooser(form, "  Fresh  ", "Orbit");
+                var editor = Ui.Editor(form);
+                string expected = Path.Combine(Utils.GetBaseProjectFolder(), "Fresh");
+                Assert.Equal(expected, editor.CurrentProjectPath);
+                Assert.Equal("orbit", Utils.TryGetEngineFromProject(expected));
+                Assert.Equal(expected, Utils.LoadLastProjectPath());
+            }
+        }
+
+        [Fact]
+        public void AnEmptyNameWarnsAndMakesNothing()
+        {
+            using (var form = Ui.Start())
+            {
+                var answered = Ui.Click("OK");
+                var chooser = CreateFromChooser(form, "   ", "Orbit");
+                Assert.Equal(new[] { "Warning: Enter a project name." }, answered);
+                Assert.Empty(Directory.GetDirectories(Utils.GetBaseProjectFolder()));
+                Assert.Contains(chooser, Ui.All(form));
+            }
+        }
+
+        [Fact]
+        public void AThumbnailOpensItsProject()
+        {
+            string path = Utils.CreateProjectStructure("Thumb", "orbit");
+            using (var preview = new Bitmap(90, 160))
+                preview.Save(Path.Combine(path, "preview.jpg"), ImageFormat.Jpeg);
+            Utils.CreateProjectStructure("NoPreview", "orbit");
+            using (var form = Ui.Start())
+            {
+                var thumbnail = Ui.Find<RoundedPictureBox>(form);
+                Assert.Equal(path, thumbnail.Tag);
+                Assert.Single(Ui.All(form), c => c is RoundedPictureBox);
+                Ui.ClickControl(thumbnail);
+                Assert.Equal(path, Ui.Editor(form).CurrentProjectPath);
+            }
+        }
+
+        [Fact]
+        public void ADepthProjectOpensThePlaceholderAndBackReturnsToTheChooser()
+        {
+            using (var form = Ui.Start())
+            {
+                CreateFromChooser(form, "Deep", "Depth");
+                var depthEditor = Ui.Find<DepthEditorControl>(form);
+                Assert.NotNull(depthEditor);
+                Assert.Equal("depth", Utils.TryGetEngineFromProject(depthEditor.CurrentProjectPath));
+                Ui.Find<Button>(depthEditor, b => b.Text.Contains("Back")).PerformClick();
+                Assert.NotNull(Ui.Find<ProjectManagerControl>(form));
+                Assert.Null(Ui.Find<DepthEditorControl>(form));
+            }
+        }
+
+        [Fact]
+        public void SaveAndCreateEsWithNoEditorOpenSaySo()
+        {
+            using (var form = Ui.Start())
+            {
+                var saveAnswer = Ui.Click("OK");
+                Ui.Menu(form, "Save");
+                var exportAnswer = Ui.Click("OK");
+                Ui.Menu(form, "Create .es");
+                Assert.Equal(new[] { "Error: No active project to save." }, saveAnswer);
+                Assert.Equal(new[] { "Error: No active project to export." }, exportAnswer);
+            }
+        }
+    }
+}

@@ -29,6 +29,7 @@ namespace WinFormsParallaxEditor.Tests
                 form.Dispose();
             string home = Environment.GetEnvironmentVariable("HOME");
             Assert.StartsWith("/tmp/", home);
+            Directory.CreateDirectory(home);
             foreach (var dir in Directory.GetDirectories(home))
                 Directory.Delete(dir, true);
             foreach (var file in Directory.GetFiles(home))

@@ -52,8 +52,9 @@ namespace WinFormsParallaxEditor.Tests
             {
                 timer.Tick += (s, e) =>
                 {
-                    timedOut = !until() && watch.ElapsedMilliseconds > timeoutMs;
-                    if (timedOut || until())
+                    bool done = until();
+                    timedOut = !done && watch.ElapsedMilliseconds > timeoutMs;
+                    if (done || timedOut)
                     {
                         timer.Stop();
                         waiter.Close();

@@ -45,31 +45,37 @@ namespace WinFormsParallaxEditor.UI
     /// <summary>Dark colours for the main window's menu strip and its drop-downs.</summary>
     public class MyMenuRenderer : ToolStripProfessionalRenderer
     {
+        private static readonly Color MenuText = ColorTranslator.FromHtml("#e2e2e2");
+
         public MyMenuRenderer() : base(new DarkMenuColors())
         {
         }
 
         protected override void OnRenderItemText(ToolStripItemTextRenderEventArgs e)
         {
-            e.TextColor = ColorTranslator.FromHtml("#e2e2e2");
+            e.TextColor = MenuText;
             base.OnRenderItemText(e);
         }
 
         private class DarkMenuColors : ProfessionalColorTable
         {
-            public override Color ToolStripDropDownBackground => ColorTranslator.FromHtml("#181818");
-            public override Color ImageMarginGradientBegin => ColorTranslator.FromHtml("#181818");
-            public override Color ImageMarginGradientMiddle => ColorTranslator.FromHtml("#181818");
-            public override Color ImageMarginGradientEnd => ColorTranslator.FromHtml("#181818");
-            public override Color MenuBorder => ColorTranslator.FromHtml("#3d3d3d");
-            public override Color MenuItemBorder => ColorTranslator.FromHtml("#3d3d3d");
-            public override Color MenuItemSelected => ColorTranslator.FromHtml("#3d3d3d");
-            public override Color MenuItemSelectedGradientBegin => ColorTranslator.FromHtml("#3d3d3d");
-            public override Color MenuItemSelectedGradientEnd => ColorTranslator.FromHtml("#3d3d3d");
-            public override Color MenuItemPressedGradientBegin => ColorTranslator.FromHtml("#2a2a2a");
-            public override Color MenuItemPressedGradientEnd => ColorTranslator.FromHtml("#2a2a2a");
-            public override Color MenuStripGradientBegin => ColorTranslator.FromHtml("#181818");
-            public override Color MenuStripGradientEnd => ColorTranslator.FromHtml("#181818");
+            private static readonly Color Background = ColorTranslator.FromHtml("#181818");
+            private static readonly Color Highlight = ColorTranslator.FromHtml("#3d3d3d");
+            private static readonly Color Pressed = ColorTranslator.FromHtml("#2a2a2a");
+
+            public override Color ToolStripDropDownBackground => Background;
+            public override Color ImageMarginGradientBegin => Background;
+            public override Color ImageMarginGradientMiddle => Background;
+            public override Color ImageMarginGradientEnd => Background;
+            public override Color MenuStripGradientBegin => Background;
+            public override Color MenuStripGradientEnd => Background;
+            public override Color MenuBorder => Highlight;
+            public override Color MenuItemBorder => Highlight;
+            public override Color MenuItemSelected => Highlight;
+            public override Color MenuItemSelectedGradientBegin => Highlight;
+            public override Color MenuItemSelectedGradientEnd => Highlight;
+            public override Color MenuItemPressedGradientBegin => Pressed;
+            public override Color MenuItemPressedGradientEnd => Pressed;
         }
     }
 }

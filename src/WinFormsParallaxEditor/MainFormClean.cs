@@ -285,6 +285,7 @@ namespace WinFormsParallaxEditor
         /// </summary>
         private void OpenProject(string projectPath, string engine)
         {
+            CurrentProjectPath = projectPath;
             if (_activeEditor != null)
             {
                 if (_activeEditor is ICleanableEditor cleanable)

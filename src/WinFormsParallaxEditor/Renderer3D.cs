@@ -111,7 +111,7 @@ namespace WinFormsParallaxEditor
                     GL.BlendFunc(BlendingFactorSrc.DstColor, BlendingFactorDest.Zero);
                     break;
                 case BlendMode.Screen:
-                    GL.BlendFunc(BlendingFactorSrc.One, BlendingFactorDest.OneMinusDstColor);
+                    GL.BlendFunc(BlendingFactorSrc.One, BlendingFactorDest.OneMinusSrcColor);
                     break;
                 case BlendMode.Normal:
                 default:
@@ -297,7 +297,7 @@ namespace WinFormsParallaxEditor
     }
     // The resolution is fixed at 1024×1024, whatever the control's size.
     if (loc_Resolution >= 0)
-        GL.Uniform2(loc_Resolution, 1024, 1024);
+        GL.Uniform2(loc_Resolution, 1024f, 1024f);
 }
 
             // The sampler reads unit 0, matching the Texture0 bound for every draw.

@@ -386,7 +386,7 @@ namespace WinFormsParallaxEditor
             var settingsPanel = new RoundedPanelDoubleBuffered
             {
                 Dock = DockStyle.Bottom,
-                Height = 335,
+                Height = 424,
                 BackColor = ColorTranslator.FromHtml("#3d3d3d"),
                 Padding = new Padding(7),
                 Width = 200

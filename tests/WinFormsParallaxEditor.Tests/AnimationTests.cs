@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Windows.Forms;
+using OpenTK.Graphics.OpenGL;
 using WinFormsParallaxEditor.EngineOrbit.Managers;
 using WinFormsParallaxEditor.Managers;
 using WinFormsParallaxEditor.Models.Engines;
@@ -37,15 +38,21 @@ namespace WinFormsParallaxEditor.Tests
                 tabs.CustomCameraCheckBox.Checked = true;
                 tabs.XCustomCameraInput.Text = "2";
                 tabs.ZCustomCameraInput.Text = "5";
-                tabs.ShaderEffectDropdown.SelectedItem = "Glitch";
+                tabs.ShaderEffectDropdown.SelectedItem = "ChromaticTV";
 
                 tabs.PlayAnimationButton.PerformClick();
                 Assert.Equal(4f, layers[0].OffsetX);
                 Assert.Equal(-6f, layers[1].OffsetX);
                 Assert.True(CameraAnimationManager.IsAnimating);
-                Assert.Equal(ShaderManager.ShaderEffect.Glitch, ShaderManager.CurrentEffect);
+                Assert.Equal(ShaderManager.ShaderEffect.ChromaticTV, ShaderManager.CurrentEffect);
 
                 Ui.Pump(() => layers[0].OffsetX == 0f, 2500);
+                // The frames drawn with the effect gave its shader the resolution its scanlines use.
+                Ui.Get<OpenTK.GLControl>(editor, "glControl").MakeCurrent();
+                int program = ShaderManager.ChromTVShader.ProgramId;
+                var resolution = new float[2];
+                GL.GetUniform(program, GL.GetUniformLocation(program, "u_Resolution"), resolution);
+                Assert.Equal(new[] { 1024f, 1024f }, resolution);
                 Assert.Equal(-6f, layers[1].OffsetX);
                 Assert.Equal(2f, layers[1].OffsetZ);
 

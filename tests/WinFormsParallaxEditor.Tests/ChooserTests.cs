@@ -1,7 +1,10 @@
+using System;
+using System.Diagnostics;
 using System.Drawing;
 using System.Drawing.Imaging;
 using System.IO;
 using System.Windows.Forms;
+using WinFormsParallaxEditor.Managers;
 using WinFormsParallaxEditor.Shared;
 using WinFormsParallaxEditor.UI;
 using Xunit;
@@ -32,6 +35,30 @@ namespace WinFormsParallaxEditor.Tests
                 Assert.Equal(expected, editor.CurrentProjectPath);
                 Assert.Equal("orbit", Utils.TryGetEngineFromProject(expected));
                 Assert.Equal(expected, Utils.LoadLastProjectPath());
+            }
+        }
+
+        [Fact]
+        public void OpenProjectFolderHandsExplorerTheProjectThatIsOpen()
+        {
+            string home = Environment.GetEnvironmentVariable("HOME");
+            string explorer = Path.Combine(home, "bin", "explorer.exe");
+            Directory.CreateDirectory(Path.GetDirectoryName(explorer));
+            File.WriteAllText(explorer, "#!/bin/sh\necho \"$1\" > \"$HOME/opened.txt\"\n");
+            Process.Start("chmod", "+x " + explorer).WaitForExit();
+            Environment.SetEnvironmentVariable("PATH", Path.GetDirectoryName(explorer) + ":" + Environment.GetEnvironmentVariable("PATH"));
+            Utils.SaveLastProjectPath(Utils.CreateProjectStructure("First", "orbit"));
+            using (var form = Ui.Start())
+            {
+                Ui.Editor(form);
+                Ui.Pump(() => !ShaderManager.EntryEffectIsFading);
+                Ui.Menu(form, "Create or load project");
+                CreateFromChooser(form, "Second", "Orbit");
+                string second = Ui.Editor(form).CurrentProjectPath;
+                Ui.Menu(form, "Open project folder");
+                string opened = Path.Combine(home, "opened.txt");
+                Ui.Pump(() => File.Exists(opened) && File.ReadAllText(opened).Length > 0);
+                Assert.Equal(second, File.ReadAllText(opened).Trim());
             }
         }
 

@@ -84,6 +84,7 @@ namespace WinFormsParallaxEditor.Tests
                 Assert.Single(layers);
                 Assert.Single(tabs.LayerList.Controls.Cast<Control>());
                 Assert.Single(tabs.LayerPathInputs);
+                Assert.Equal(new[] { "0 - red" }, tabs.OrbitComboBox.Items.Cast<string>());
 
                 int oldTexture = layers[0].TextureId;
                 Ui.ChooseFile("Open", green);
@@ -93,6 +94,15 @@ namespace WinFormsParallaxEditor.Tests
                 Assert.Equal("green.png", label.Text);
                 Assert.Equal(Color.Lime.ToArgb(), layers[0].Bitmap.GetPixel(1, 1).ToArgb());
                 Assert.NotEqual(0, layers[0].TextureId);
+                Assert.Equal(new[] { "0 - green" }, tabs.OrbitComboBox.Items.Cast<string>());
+
+                // A file that is not an image leaves the layer as it was.
+                string notAnImage = Path.Combine(Path.GetDirectoryName(green), "notes.png");
+                File.WriteAllText(notAnImage, "not an image");
+                Ui.ChooseFile("Open", notAnImage);
+                Ui.ClickControl(label);
+                Assert.Equal(green, layers[0].FilePath);
+                Assert.Equal("green.png", label.Text);
             }
         }
 
@@ -116,6 +126,21 @@ namespace WinFormsParallaxEditor.Tests
                 Assert.False(tabs.CustomOrbitCheckBox.Checked);
                 Assert.Equal(CameraSettings.OrbitMode.Layer, camera.CurrentOrbitMode);
                 Assert.True(camera.OrbitEnabled);
+            }
+        }
+
+        [Fact]
+        public void TheMainTabShowsEveryRowOfItsSettingsBlock()
+        {
+            using (var form = Ui.StartNewOrbitProject("Settings"))
+            {
+                Ui.Editor(form);
+                var autoReset = Ui.Find<CheckBox>(form, c => c.Text == "Auto Reset Camera");
+                var row = autoReset.Parent;
+                var block = row.Parent;
+                Assert.All(block.Controls.Cast<Control>(), r => Assert.True(block.DisplayRectangle.Contains(r.Bounds), r.Bounds + " outside " + block.DisplayRectangle));
+                var box = form.RectangleToClient(autoReset.RectangleToScreen(autoReset.ClientRectangle));
+                Assert.True(form.ClientRectangle.Contains(box), box + " outside the window");
             }
         }
 

@@ -32,6 +32,7 @@ namespace WinFormsParallaxEditor.Tests
                 layerManager.AddLayerEntry(red);
                 layerManager.AddLayerEntry(blue);
                 Ui.Get<List<LayerData>>(editor, "layers")[1].InputBox.Text = "12.5";
+                Ui.Find<ComboBox>(tabs.LayerList.Controls[1], c => c.Items.Contains("Screen")).SelectedItem = "Screen";
                 tabs.FovTrackbar.Value = 60;
                 tabs.SceneColorInput.Text = "#336699";
                 tabs.XFactorInput.Text = "2";
@@ -50,12 +51,13 @@ namespace WinFormsParallaxEditor.Tests
                 Assert.NotNull(Ui.Find<Label>(form, l => l.Text == "Reopen   ● Saved"));
             }
 
-            // The preview is a portrait crop of the scene: the blue layer sits nearest, in the middle.
+            // The preview is a portrait crop of the scene: the blue layer sits nearest, in the middle,
+            // and screens the red one under it to magenta.
             using (var preview = new Bitmap(Path.Combine(projectPath, "preview.jpg")))
             {
                 Assert.True(preview.Height > preview.Width);
                 var middle = preview.GetPixel(preview.Width / 2, preview.Height / 2);
-                Assert.True(middle.B > 200 && middle.R < 60, "preview shows " + middle);
+                Assert.True(middle.B > 200 && middle.R > 200 && middle.G < 60, "preview shows " + middle);
             }
 
             using (var form = Ui.Start())
@@ -65,6 +67,7 @@ namespace WinFormsParallaxEditor.Tests
                 var layers = Ui.Get<List<LayerData>>(editor, "layers");
                 Assert.Equal(new[] { red, blue }, layers.Select(l => l.FilePath));
                 Assert.Equal(new[] { 25f, 12.5f }, layers.Select(l => l.Depth));
+                Assert.Equal(BlendMode.Screen, layers[1].BlendMode);
                 Assert.Equal(60, tabs.FovTrackbar.Value);
                 Assert.Equal("336699", tabs.SceneColorInput.Text);
                 Assert.Equal("2", tabs.XFactorInput.Text);

@@ -1,5 +1,10 @@
+using System.Collections.Generic;
+using System.Drawing;
 using System.IO;
+using System.Windows.Forms;
 using WinFormsParallaxEditor.EngineOrbit;
+using WinFormsParallaxEditor.Managers;
+using WinFormsParallaxEditor.Models.Engines;
 using WinFormsParallaxEditor.Shared;
 using Xunit;
 
@@ -28,6 +33,43 @@ namespace WinFormsParallaxEditor.Tests
             {
                 Assert.Equal(path, Ui.Editor(form).CurrentProjectPath);
                 Assert.Null(Ui.Find<ProjectManagerControl>(form));
+            }
+        }
+
+        [Fact]
+        public void TheSavedEntryAnimationPlaysWhenTheSplashHides()
+        {
+            string path = Utils.CreateProjectStructure("Entry", "orbit");
+            var scene = new OrbitProjectMetadata();
+            scene.Layers.Add(new LayerData { FilePath = Ui.Image("red.png", Color.Red), StoredDepth = 25f, StoredScale = 1f });
+            scene.Animation.CustomLayerPathsEnabled = true;
+            scene.Animation.CustomLayerPaths.Add(new LayerPathSettings { StartX = 5f });
+            scene.Animation.Shader = "Glitch";
+            scene.Animation.AnimationSpeedMs = 1500;
+            Utils.SaveProject(path, scene);
+            Utils.SaveLastProjectPath(path);
+            // Run modally, as Application.Run runs the program, and look once the splash is gone.
+            using (var form = new MainFormClean())
+            using (var timer = new Timer { Interval = 20 })
+            {
+                List<LayerData> layers = null;
+                float startX = 0f;
+                var effect = ShaderManager.ShaderEffect.Basic;
+                timer.Tick += (s, e) =>
+                {
+                    if (Ui.Get<Control>(form, "loadingOverlay").Visible)
+                        return;
+                    timer.Stop();
+                    layers = Ui.Get<List<LayerData>>(Ui.Find<OrbitEditorControl>(form), "layers");
+                    startX = layers.Count == 1 ? layers[0].OffsetX : 0f;
+                    effect = ShaderManager.CurrentEffect;
+                    form.Close();
+                };
+                form.Shown += (s, e) => timer.Start();
+                form.ShowDialog();
+                Assert.Single(layers);
+                Assert.InRange(startX, 0.01f, 5f);
+                Assert.Equal(ShaderManager.ShaderEffect.Glitch, effect);
             }
         }
 

@@ -1084,6 +1084,8 @@ namespace WinFormsParallaxEditor.EngineOrbit
             if (CameraAnimationManager.IsAnimating)
                 return;
 
+            // The first paint loads the scene and the EntryAnim settings read below.
+            glControl.Refresh();
             ShaderManager.EffectEnabled = ShaderManager.IsEffectPrimed;
             ShaderManager.IsAnimationPlaying = true; // Force UI to settle at 0.18 strength
 

@@ -104,25 +104,33 @@ namespace WinFormsParallaxEditor.Shared
 
         /// <summary>
         /// Decodes the whole file into memory first, so the file is not held open. GDI+ cannot
-        /// read WebP, so those files are decoded by ImageSharp and handed over as PNG.
+        /// read WebP, so those files are decoded by ImageSharp and handed over as PNG. A file that
+        /// cannot be decoded gives null.
         /// </summary>
         public static Bitmap LoadBitmapFromAsset(string path)
         {
             using (var stream = new MemoryStream())
             {
-                if (string.Equals(Path.GetExtension(path), ".webp", StringComparison.OrdinalIgnoreCase))
+                try
                 {
-                    using (var image = SixLabors.ImageSharp.Image.Load(path))
-                        image.SaveAsPng(stream);
+                    if (string.Equals(Path.GetExtension(path), ".webp", StringComparison.OrdinalIgnoreCase))
+                    {
+                        using (var image = SixLabors.ImageSharp.Image.Load(path))
+                            image.SaveAsPng(stream);
+                    }
+                    else
+                    {
+                        using (var file = File.OpenRead(path))
+                            file.CopyTo(stream);
+                    }
+                    stream.Position = 0;
+                    using (var loaded = new Bitmap(stream))
+                        return new Bitmap(loaded);
                 }
-                else
+                catch (Exception ex) when (ex is ArgumentException || ex is SixLabors.ImageSharp.ImageFormatException)
                 {
-                    using (var file = File.OpenRead(path))
-                        file.CopyTo(stream);
+                    return null;
                 }
-                stream.Position = 0;
-                using (var loaded = new Bitmap(stream))
-                    return new Bitmap(loaded);
             }
         }
 

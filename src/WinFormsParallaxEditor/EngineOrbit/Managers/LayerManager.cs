@@ -263,6 +263,7 @@ namespace WinFormsParallaxEditor.EngineOrbit.Managers
                 tabsManager.LayerList.Controls.Remove(panel);
                 panel.Dispose();
                 GL.DeleteTexture(data.TextureId);
+                tabsManager.RefreshInterestLayerDropdown(tabsManager.OrbitComboBox, layers);
                 tabsManager.RefreshLayerPathsUI(layers, projectMetadata.Animation.CustomLayerPaths);
                 glControl.Invalidate();
             };
@@ -294,6 +295,7 @@ namespace WinFormsParallaxEditor.EngineOrbit.Managers
                                 lbl.Text = Path.GetFileName(newPath);
                                 glControl.Invalidate();
                             }
+                            tabsManager.RefreshInterestLayerDropdown(tabsManager.OrbitComboBox, layers);
                             tabsManager.RefreshLayerPathsUI(layers, projectMetadata.Animation.CustomLayerPaths);
                         }
                     }

@@ -1,8 +1,8 @@
 using System;
-using System.Diagnostics;
 using System.Drawing;
 using System.Drawing.Imaging;
 using System.IO;
+using System.Runtime.InteropServices;
 using System.Windows.Forms;
 using WinFormsParallaxEditor.Managers;
 using WinFormsParallaxEditor.Shared;
@@ -14,6 +14,10 @@ namespace WinFormsParallaxEditor.Tests
     public class ChooserTests
     {
         public ChooserTests() => Ui.ResetUserFolders();
+
+        // Marks the test's explorer.exe executable without starting and waiting for a process.
+        [DllImport("libc")]
+        private static extern int chmod(string path, int mode);
 
         private static ProjectManagerControl CreateFromChooser(MainFormClean form, string name, string engineLabel)
         {
@@ -45,7 +49,7 @@ namespace WinFormsParallaxEditor.Tests
             string explorer = Path.Combine(home, "bin", "explorer.exe");
             Directory.CreateDirectory(Path.GetDirectoryName(explorer));
             File.WriteAllText(explorer, "#!/bin/sh\necho \"$1\" > \"$HOME/opened.txt\"\n");
-            Process.Start("chmod", "+x " + explorer).WaitForExit();
+            Assert.Equal(0, chmod(explorer, Convert.ToInt32("755", 8)));
             Environment.SetEnvironmentVariable("PATH", Path.GetDirectoryName(explorer) + ":" + Environment.GetEnvironmentVariable("PATH"));
             Utils.SaveLastProjectPath(Utils.CreateProjectStructure("First", "orbit"));
             using (var form = Ui.Start())

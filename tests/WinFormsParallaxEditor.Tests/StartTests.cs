@@ -55,9 +55,11 @@ namespace WinFormsParallaxEditor.Tests
                 List<LayerData> layers = null;
                 float startX = 0f;
                 var effect = ShaderManager.ShaderEffect.Basic;
+                var watch = System.Diagnostics.Stopwatch.StartNew();
                 timer.Tick += (s, e) =>
                 {
-                    if (Ui.Get<Control>(form, "loadingOverlay").Visible)
+                    // Bounded, so a splash that never hides fails the test instead of hanging the run.
+                    if (Ui.Get<Control>(form, "loadingOverlay").Visible && watch.ElapsedMilliseconds < 15000)
                         return;
                     timer.Stop();
                     layers = Ui.Get<List<LayerData>>(Ui.Find<OrbitEditorControl>(form), "layers");

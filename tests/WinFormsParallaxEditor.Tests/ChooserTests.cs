@@ -1,10 +1,13 @@
 using System;
+using System.Collections.Generic;
 using System.Drawing;
 using System.Drawing.Imaging;
 using System.IO;
 using System.Runtime.InteropServices;
 using System.Windows.Forms;
+using WinFormsParallaxEditor.EngineOrbit.Managers;
 using WinFormsParallaxEditor.Managers;
+using WinFormsParallaxEditor.Models.Engines;
 using WinFormsParallaxEditor.Shared;
 using WinFormsParallaxEditor.UI;
 using Xunit;
@@ -63,6 +66,30 @@ namespace WinFormsParallaxEditor.Tests
                 string opened = Path.Combine(home, "opened.txt");
                 Ui.Pump(() => File.Exists(opened) && File.ReadAllText(opened).Length > 0);
                 Assert.Equal(second, File.ReadAllText(opened).Trim());
+            }
+        }
+
+        [Fact]
+        public void OpeningAnotherProjectWhileALayerAnimationPlaysThrowsNothingOnItsLaterTicks()
+        {
+            using (var form = Ui.StartNewOrbitProject("First"))
+            {
+                var editor = Ui.Editor(form);
+                var tabs = Ui.Tabs(editor);
+                Ui.Get<LayerManager>(editor, "layerManager").AddLayerEntry(Ui.Image("blue.webp", Color.Blue));
+                var layer = Ui.Get<List<LayerData>>(editor, "layers")[0];
+                Ui.Pump(() => !ShaderManager.EntryEffectIsFading);
+                tabs.ShowTab("EntryAnim");
+                tabs.CustomLayerCheckbox.Checked = true;
+                tabs.AnimationSpeedInput.Text = "4000";
+                tabs.LayerPathInputs[0].startX.Text = "5";
+                tabs.PlayAnimationButton.PerformClick();
+
+                Ui.Menu(form, "Create or load project");
+                CreateFromChooser(form, "Second", "Orbit");
+                Assert.NotEqual(0f, layer.OffsetX);
+                Ui.Pump(() => layer.OffsetX == 0f && !ShaderManager.EntryEffectIsFading, 10000);
+                Assert.Equal(Path.Combine(Utils.GetBaseProjectFolder(), "Second"), Ui.Editor(form).CurrentProjectPath);
             }
         }
 

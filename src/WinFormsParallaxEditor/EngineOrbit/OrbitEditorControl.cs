@@ -513,7 +513,7 @@ namespace WinFormsParallaxEditor.EngineOrbit
                 {
                     ShaderManager.CurrentEffect = ShaderManager.ShaderEffect.Basic;
                     ShaderManager.IsAnimationPlaying = false;
-                    glControl.Invalidate();
+                    glControl?.Invalidate();
                 });
                 glControl.Invalidate();
 
@@ -538,7 +538,7 @@ namespace WinFormsParallaxEditor.EngineOrbit
                 if (tabsManager.CustomCameraCheckBox.Checked)
                 {
                     CameraAnimationManager.StartCustomPathAnimation(
-                        () => { glControl.Invalidate(); },
+                        () => { glControl?.Invalidate(); },
                         float.Parse(tabsManager.XCustomCameraInput.Text),
                         float.Parse(tabsManager.YCustomCameraInput.Text),
                         float.Parse(tabsManager.ZCustomCameraInput.Text),
@@ -551,7 +551,7 @@ namespace WinFormsParallaxEditor.EngineOrbit
                     {
                         case "Zoom Out":
                             CameraAnimationManager.StartVerticalAnimation(
-                                () => { glControl.Invalidate(); },
+                                () => { glControl?.Invalidate(); },
                                 speed);
                             break;
                         case "Slide In":
@@ -1031,9 +1031,11 @@ namespace WinFormsParallaxEditor.EngineOrbit
             }
 
             // 5. تشغيل الـ Animations
+            // This and the other animation callbacks outlive Cleanup, which sets glControl to
+            // null; a tick after that draws nothing.
             _layerAnimManager = new LayerAnimationManager(anims, () =>
             {
-                glControl.Invalidate();
+                glControl?.Invalidate();
             });
 
             _layerAnimManager.StartAll();
@@ -1102,7 +1104,7 @@ namespace WinFormsParallaxEditor.EngineOrbit
             {
                 ShaderManager.CurrentEffect = ShaderManager.ShaderEffect.Basic;
                 ShaderManager.IsAnimationPlaying = false;
-                glControl.Invalidate();
+                glControl?.Invalidate();
             });
             glControl.Invalidate();
 
@@ -1130,7 +1132,7 @@ namespace WinFormsParallaxEditor.EngineOrbit
                 float.TryParse(tabsManager.ZCustomCameraInput.Text, out z);
 
                 CameraAnimationManager.StartCustomPathAnimation(
-                    () => { glControl.Invalidate(); },
+                    () => { glControl?.Invalidate(); },
                     x, y, z,
                     speed,
                     CameraAnimationManager.CurrentEasing);
@@ -1141,7 +1143,7 @@ namespace WinFormsParallaxEditor.EngineOrbit
             {
                 case "Zoom Out":
                     CameraAnimationManager.StartVerticalAnimation(
-                        () => { glControl.Invalidate(); },
+                        () => { glControl?.Invalidate(); },
                         speed);
                     break;
                 case "Slide In":

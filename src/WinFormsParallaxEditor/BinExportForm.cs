@@ -247,8 +247,8 @@ namespace WinFormsParallaxEditor
             };
 
             string jsonString = JsonConvert.SerializeObject(metaToSave, settings);
-            MetadataPreviewForm previewForm = new MetadataPreviewForm(jsonString);
-            previewForm.ShowDialog(this);
+            using (MetadataPreviewForm previewForm = new MetadataPreviewForm(jsonString))
+                previewForm.ShowDialog(this);
         }
     }
 

@@ -87,6 +87,9 @@ namespace WinFormsParallaxEditor
             this.BackColor = Color.Black;
             this.StartPosition = FormStartPosition.CenterScreen;
             this.Shown += MainForm_Shown;
+            // An editor left for the chooser is no longer a child of the form, so it is released
+            // here.
+            this.FormClosed += (s, e) => { (_activeEditor as ICleanableEditor)?.Cleanup(); _activeEditor?.Dispose(); };
             this.ResumeLayout();
         }
         /// <summary>
@@ -339,8 +342,9 @@ namespace WinFormsParallaxEditor
         private void ShowProjectManager()
         {
             // Clear only detaches the editor. _activeEditor keeps it and is disposed on the next
-            // OpenProject.
+            // OpenProject, or when the form closes.
             mainContainer.Controls.Clear();
+            projectStatusLabel.Text = "";
             if (projectManagerControl == null)
             {
                 projectManagerControl = new ProjectManagerControl { Dock = DockStyle.Fill };

@@ -128,6 +128,13 @@ rightPanel.Controls.Add(previewsPanel);
         /// </summary>
         private void LoadProjectPreviews()
         {
+            // Clear does not dispose the old thumbnails, so they and their bitmaps are released
+            // first.
+            for (int i = previewsPanel.Controls.Count - 1; i >= 0; i--)
+            {
+                ((PictureBox)previewsPanel.Controls[i]).Image?.Dispose();
+                previewsPanel.Controls[i].Dispose();
+            }
             previewsPanel.Controls.Clear();
             // If this folder does not exist, GetDirectories throws.
             var dirs = Directory.GetDirectories(Utils.GetBaseProjectFolder());

@@ -449,7 +449,7 @@ namespace WinFormsParallaxEditor
             Draw(glControl, layers, yawDeg, pitchDeg, camera,
                  scene.BackgroundColorR, scene.BackgroundColorG, scene.BackgroundColorB, scene.BackgroundColorA,
                  overlay, BlendMode.Normal);
-            glControl.SwapBuffers();
+            // The frame is read from the back buffer before the swap, which leaves it undefined.
             using (var fullSizeBitmap = CaptureGLControl(glControl))
             {
                 using (var croppedBitmap = CropToPortrait(fullSizeBitmap))
@@ -457,6 +457,7 @@ namespace WinFormsParallaxEditor
                     SaveAsJpeg(croppedBitmap, savePath, 75L);
                 }
             }
+            glControl.SwapBuffers();
         }
 
         public static Bitmap CaptureGLControl(GLControl glControl)

@@ -10,7 +10,17 @@ namespace WinFormsParallaxEditor
         public ShaderProgram(string vertexSource, string fragmentSource)
         {
             int vs = CompileShader(ShaderType.VertexShader, vertexSource);
-            int fs = CompileShader(ShaderType.FragmentShader, fragmentSource);
+            int fs;
+            try
+            {
+                fs = CompileShader(ShaderType.FragmentShader, fragmentSource);
+            }
+            catch
+            {
+                // The vertex shader compiled, so it is released before the error goes on.
+                GL.DeleteShader(vs);
+                throw;
+            }
 
             ProgramId = GL.CreateProgram();
             GL.AttachShader(ProgramId, vs);
@@ -21,6 +31,9 @@ namespace WinFormsParallaxEditor
             if (success == 0)
             {
                 string info = GL.GetProgramInfoLog(ProgramId);
+                GL.DeleteProgram(ProgramId);
+                GL.DeleteShader(vs);
+                GL.DeleteShader(fs);
                 throw new Exception($"Program link error: {info}");
             }
 
@@ -43,6 +56,7 @@ namespace WinFormsParallaxEditor
             if (success == 0)
             {
                 string info = GL.GetShaderInfoLog(shader);
+                GL.DeleteShader(shader);
                 throw new Exception($"{type} compile error: {info}");
             }
             return shader;

@@ -392,7 +392,8 @@ namespace WinFormsParallaxEditor
                 Width = 200
             };
 
-            settingsPanel.Controls.Add(UIComponents.CreateCheckboxRow("Highlight selected layers**TODO**", out _resetCamCheckBox, true));
+            settingsPanel.Controls.Add(UIComponents.CreateCheckboxRow("Highlight selected layers**TODO**", out CheckBox highlightLayersCheckbox, true));
+            HighlightLayersCheckbox = highlightLayersCheckbox;
             settingsPanel.Controls.Add(UIComponents.CreateCheckboxRow("Auto Reset Camera", out _resetCamCheckBox, true));
             settingsPanel.Controls.Add(UIComponents.CreateSectionLabel("Preview Settings"));
 

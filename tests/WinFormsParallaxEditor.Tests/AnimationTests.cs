@@ -38,6 +38,8 @@ namespace WinFormsParallaxEditor.Tests
                 tabs.CustomCameraCheckBox.Checked = true;
                 tabs.XCustomCameraInput.Text = "2";
                 tabs.ZCustomCameraInput.Text = "5";
+                // An empty box counts as 0.
+                tabs.YCustomCameraInput.Text = "";
                 tabs.ShaderEffectDropdown.SelectedItem = "ChromaticTV";
 
                 tabs.PlayAnimationButton.PerformClick();
@@ -60,6 +62,32 @@ namespace WinFormsParallaxEditor.Tests
                 Assert.Equal(0f, layers[1].OffsetZ);
                 Assert.Equal(new[] { 0f, 0f, 0f }, new[] { CameraAnimationManager.EyeX, CameraAnimationManager.EyeY, CameraAnimationManager.EyeZ });
                 Ui.Pump(() => ShaderManager.CurrentEffect == ShaderManager.ShaderEffect.Basic, 3000);
+            }
+        }
+
+        [Fact]
+        public void ChromaticTVKeepsATranslucentLayerGrey()
+        {
+            string glass = Ui.Image("glass.png", System.Drawing.Color.FromArgb(128, System.Drawing.Color.White));
+            using (var form = Ui.StartNewOrbitProject("Glass"))
+            {
+                var editor = Ui.Editor(form);
+                var tabs = Ui.Tabs(editor);
+                Ui.Get<LayerManager>(editor, "layerManager").AddLayerEntry(glass);
+                tabs.SceneColorInput.Text = "#000000";
+                Ui.Pump(() => !CameraAnimationManager.IsAnimating && !ShaderManager.EntryEffectIsFading);
+                tabs.ShowTab("EntryAnim");
+                tabs.ShaderEffectDropdown.SelectedItem = "ChromaticTV";
+                tabs.PlayAnimationButton.PerformClick();
+
+                var glControl = Ui.Get<OpenTK.GLControl>(editor, "glControl");
+                glControl.Refresh();
+                using (var frame = Renderer3D.CaptureGLControl(glControl))
+                {
+                    // Half-transparent white over black is a grey, not a magenta.
+                    var middle = frame.GetPixel(frame.Width / 2, frame.Height / 2);
+                    Assert.True(Math.Abs(middle.R - middle.G) < 20 && Math.Abs(middle.B - middle.G) < 20, "drawn as " + middle);
+                }
             }
         }
 

@@ -86,6 +86,39 @@ namespace WinFormsParallaxEditor.Tests
             }
         }
 
+        [Fact]
+        public void AnOverlayReopensWithItsSavedOpacityAndPath()
+        {
+            string path = Utils.CreateProjectStructure("Faded", "orbit");
+            File.Copy(Ui.Image("frame.png", Color.White, 9, 16), Path.Combine(path, "frame.png"));
+            Utils.SaveProject(path, new OrbitProjectMetadata { OverlayPath = "frame.png", OverlayOpacity = 0.5f });
+            Utils.SaveLastProjectPath(path);
+            using (var form = Ui.Start())
+            {
+                var editor = Ui.Editor(form);
+                var metadata = Ui.Get<OrbitProjectMetadata>(editor, "projectMetadata");
+                Assert.Equal(("frame.png", 0.5f), (metadata.OverlayPath, metadata.OverlayOpacity));
+                Assert.Equal(0.5f, Ui.Get<OverlayManager>(editor, "overlayManager").CurrentOverlay.Opacity);
+                Ui.Menu(form, "Save");
+                Assert.Equal(0.5f, (float)JObject.Parse(File.ReadAllText(Path.Combine(path, "scene.eseerprj")))["OverlayOpacity"]);
+            }
+        }
+
+        [Fact]
+        public void ASaveThatCannotWriteLeavesTheProjectUnsaved()
+        {
+            using (var form = Ui.StartNewOrbitProject("Locked"))
+            {
+                var editor = Ui.Editor(form);
+                Ui.Tabs(editor).XFactorInput.Text = "2";
+                Assert.NotNull(Ui.Find<Label>(form, l => l.Text == "Locked   ● Unsaved"));
+                // Another program holds the scene file open.
+                using (new FileStream(Path.Combine(editor.CurrentProjectPath, "scene.eseerprj"), FileMode.Create, FileAccess.ReadWrite, FileShare.None))
+                    Assert.ThrowsAny<IOException>(() => Ui.Menu(form, "Save"));
+                Assert.NotNull(Ui.Find<Label>(form, l => l.Text == "Locked   ● Unsaved"));
+            }
+        }
+
         private static int BigEndian(byte[] data, int at) => (data[at] << 24) | (data[at + 1] << 16) | (data[at + 2] << 8) | data[at + 3];
 
         [Fact]

@@ -62,7 +62,8 @@ namespace WinFormsParallaxEditor.Tests
                     if (Ui.Get<Control>(form, "loadingOverlay").Visible && watch.ElapsedMilliseconds < 15000)
                         return;
                     timer.Stop();
-                    layers = Ui.Get<List<LayerData>>(Ui.Find<OrbitEditorControl>(form), "layers");
+                    // A copy: closing the form cleans the editor up, which empties its list.
+                    layers = new List<LayerData>(Ui.Get<List<LayerData>>(Ui.Find<OrbitEditorControl>(form), "layers"));
                     startX = layers.Count == 1 ? layers[0].OffsetX : 0f;
                     effect = ShaderManager.CurrentEffect;
                     form.Close();

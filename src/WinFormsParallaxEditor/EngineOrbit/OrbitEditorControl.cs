@@ -92,6 +92,7 @@ namespace WinFormsParallaxEditor.EngineOrbit
         // Drag-relative displacement
         private bool _skipFirstMove = false; // لتخطي أول حركة بعد الـ MouseDown
         private Point _mouseStart; // نقطة الماوس عند الضغط
+        private EventHandler _resetHandler; // the auto reset still running, if any
 
         // قيم مرتبطة عند بداية السحب
         private float _anchorYaw;  // نقطة ارتكاز أفقي
@@ -151,8 +152,6 @@ namespace WinFormsParallaxEditor.EngineOrbit
                 });
             }
             // === SAVE ===
-            isProjectSaved = true;
-            UpdateProjectStatusDisplay();
             // === AUTO-SAVE PREVIEW ON SAVE ===
             string outputPreviewPath = Path.Combine(CurrentProjectPath, "preview.jpg");
 
@@ -182,6 +181,9 @@ namespace WinFormsParallaxEditor.EngineOrbit
             projectMetadata.Tags = coreMetadata2.Tags;
 
             Utils.SaveProject(CurrentProjectPath, projectMetadata);
+            // Saved is shown only once the snapshot and the project file are written.
+            isProjectSaved = true;
+            UpdateProjectStatusDisplay();
         }
 
         /// <summary>
@@ -215,6 +217,7 @@ namespace WinFormsParallaxEditor.EngineOrbit
                 renderTimer?.Stop();
                 renderTimer?.Dispose();
                 renderTimer = null;
+                Application.Idle -= _resetHandler;
 
                 glControl?.MakeCurrent();
                 glControl?.Dispose();
@@ -535,13 +538,14 @@ namespace WinFormsParallaxEditor.EngineOrbit
                     glControl.Invalidate();
                 }
 
+                // Unparsable custom coordinates become 0.
                 if (tabsManager.CustomCameraCheckBox.Checked)
                 {
                     CameraAnimationManager.StartCustomPathAnimation(
                         () => { glControl?.Invalidate(); },
-                        float.Parse(tabsManager.XCustomCameraInput.Text),
-                        float.Parse(tabsManager.YCustomCameraInput.Text),
-                        float.Parse(tabsManager.ZCustomCameraInput.Text),
+                        float.TryParse(tabsManager.XCustomCameraInput.Text, out float x) ? x : 0f,
+                        float.TryParse(tabsManager.YCustomCameraInput.Text, out float y) ? y : 0f,
+                        float.TryParse(tabsManager.ZCustomCameraInput.Text, out float z) ? z : 0f,
                         speed,
                         CameraAnimationManager.CurrentEasing);
                 }
@@ -744,6 +748,8 @@ namespace WinFormsParallaxEditor.EngineOrbit
             {
                 isDragging = true;
                 _skipFirstMove = true;
+                // A new drag stops a spring-back that is still running.
+                Application.Idle -= _resetHandler;
 
                 // الموضع الأول والزاوية الأصلية
                 _mouseStart = e.Location;
@@ -864,6 +870,7 @@ namespace WinFormsParallaxEditor.EngineOrbit
                         }
                     };
                     Application.Idle += resetHandler;
+                    _resetHandler = resetHandler;
                 }
             }
         }

@@ -244,9 +244,9 @@ namespace WinFormsParallaxEditor.Managers
         // Chromatic aberration offsets
         vec2 chromaOffset = (distortedUV - 0.5) * u_ChromaticIntensity * 0.01;
 
-        float r = texture2D(u_Texture, distortedUV + chromaOffset).r;
+        float r = texture2D(u_Texture, distortedUV + chromaOffset).r * texColor.a;
         float g = texColor.g;
-        float b = texture2D(u_Texture, distortedUV - chromaOffset).b;
+        float b = texture2D(u_Texture, distortedUV - chromaOffset).b * texColor.a;
 
         vec4 color = vec4(r, g, b, texColor.a);
 

@@ -263,6 +263,7 @@ namespace WinFormsParallaxEditor.EngineOrbit.Managers
                 tabsManager.LayerList.Controls.Remove(panel);
                 panel.Dispose();
                 GL.DeleteTexture(data.TextureId);
+                data.Bitmap?.Dispose();
                 tabsManager.RefreshInterestLayerDropdown(tabsManager.OrbitComboBox, layers);
                 tabsManager.RefreshLayerPathsUI(layers, projectMetadata.Animation.CustomLayerPaths);
                 glControl.Invalidate();
@@ -278,23 +279,35 @@ namespace WinFormsParallaxEditor.EngineOrbit.Managers
                     if (dialog.ShowDialog() == DialogResult.OK)
                     {
                         string newPath = dialog.FileName;
-                        var loaded = Utils.LoadBitmapFromAsset(newPath);
+                        // As on the add path, a file that cannot be read counts as no bitmap.
+                        Bitmap loaded;
+                        try
+                        {
+                            loaded = Utils.LoadBitmapFromAsset(newPath);
+                        }
+                        catch
+                        {
+                            loaded = null;
+                        }
                         // A null bitmap leaves the layer and its texture untouched.
                         if (loaded != null)
                         {
                             tabsManager.ApplyUIToOrbitProjectMetadata(projectMetadata, layers);
-                            GL.DeleteTexture(layerToUpdate.TextureId);
                             int newTextureId = LoadTexture(loaded);
-                            // The path, texture and label change only when the upload gives a
-                            // valid texture name.
+                            // The old texture and bitmap are released, and the path, texture and
+                            // label change, only when the upload gives a valid texture name.
                             if (newTextureId > 0)
                             {
+                                GL.DeleteTexture(layerToUpdate.TextureId);
+                                layerToUpdate.Bitmap?.Dispose();
                                 layerToUpdate.FilePath = newPath;
                                 layerToUpdate.TextureId = newTextureId;
                                 layerToUpdate.Bitmap = loaded;
                                 lbl.Text = Path.GetFileName(newPath);
                                 glControl.Invalidate();
                             }
+                            else
+                                loaded.Dispose();
                             tabsManager.RefreshInterestLayerDropdown(tabsManager.OrbitComboBox, layers);
                             tabsManager.RefreshLayerPathsUI(layers, projectMetadata.Animation.CustomLayerPaths);
                         }

@@ -177,9 +177,16 @@ namespace WinFormsParallaxEditor.EngineOrbit.Managers
             // warning.
             if (File.Exists(fullPath))
             {
+                // The nested load resets the metadata to the full path at full opacity, so the
+                // saved values are put back.
+                float savedOpacity = projectMetadata.OverlayOpacity;
+                string savedPath = projectMetadata.OverlayPath;
                 LoadOverlayFromFile(fullPath);
                 if (_currentOverlay != null)
-                    _currentOverlay.Opacity = projectMetadata.OverlayOpacity;
+                {
+                    _currentOverlay.Opacity = projectMetadata.OverlayOpacity = savedOpacity;
+                    projectMetadata.OverlayPath = savedPath;
+                }
             }
         }
 

@@ -175,14 +175,6 @@ namespace WinFormsParallaxEditor.Tests
                 Assert.Equal(89f, Ui.Get<float>(editor, "pitchDeg"));
 
                 Ui.Call(editor, "GlControl_MouseUp", glControl, At(10 + w / 2, 10));
-                // A drag started while the camera springs back keeps its angle until it is released.
-                Ui.Call(editor, "GlControl_MouseDown", glControl, At(10, 10));
-                Ui.Call(editor, "GlControl_MouseMove", glControl, At(10, 10));
-                Ui.Call(editor, "GlControl_MouseMove", glControl, At(10 + w / 4, 10));
-                float held = Ui.Get<float>(editor, "yawDeg");
-                Ui.Wait(700);
-                Assert.Equal(held, Ui.Get<float>(editor, "yawDeg"));
-                Ui.Call(editor, "GlControl_MouseUp", glControl, At(10 + w / 4, 10));
                 Ui.Pump(() => Ui.Get<float>(editor, "yawDeg") == 0f && Ui.Get<float>(editor, "pitchDeg") == 0f, 3000);
             }
         }

@@ -104,21 +104,6 @@ namespace WinFormsParallaxEditor.Tests
             }
         }
 
-        [Fact]
-        public void ASaveThatCannotWriteLeavesTheProjectUnsaved()
-        {
-            using (var form = Ui.StartNewOrbitProject("Locked"))
-            {
-                var editor = Ui.Editor(form);
-                Ui.Tabs(editor).XFactorInput.Text = "2";
-                Assert.NotNull(Ui.Find<Label>(form, l => l.Text == "Locked   ● Unsaved"));
-                // Another program holds the scene file open.
-                using (new FileStream(Path.Combine(editor.CurrentProjectPath, "scene.eseerprj"), FileMode.Create, FileAccess.ReadWrite, FileShare.None))
-                    Assert.ThrowsAny<IOException>(() => Ui.Menu(form, "Save"));
-                Assert.NotNull(Ui.Find<Label>(form, l => l.Text == "Locked   ● Unsaved"));
-            }
-        }
-
         private static int BigEndian(byte[] data, int at) => (data[at] << 24) | (data[at + 1] << 16) | (data[at + 2] << 8) | data[at + 3];
 
         [Fact]

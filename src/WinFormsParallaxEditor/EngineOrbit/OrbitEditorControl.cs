@@ -37,7 +37,7 @@ namespace WinFormsParallaxEditor.EngineOrbit
         private LayerManager layerManager;
         private OverlayManager overlayManager;
         private OrbitProjectMetadata projectMetadata = new OrbitProjectMetadata();
-        private ProjectMetadata coreMetadata2 = new ProjectMetadata();
+        private ProjectMetadata coreMetadata = new ProjectMetadata();
         /// <summary>
         /// These are paired by index. The first default layer sits at Z 25 with scale 15, and the
         /// last at Z 5 with scale 3.
@@ -133,7 +133,7 @@ namespace WinFormsParallaxEditor.EngineOrbit
 
             // === COLLECT ALL SETTINGS FROM UI ===
             tabsManager.ApplyUIToOrbitProjectMetadata(projectMetadata, layers);
-            tabsManager.ApplyUIToMainProjectMetadata(coreMetadata2);
+            tabsManager.ApplyUIToMainProjectMetadata(coreMetadata);
 
             projectMetadata.OverlayPath = overlayManager?.CurrentOverlay?.FilePath;
             SyncCameraOrbitModeFromUI();
@@ -170,15 +170,15 @@ namespace WinFormsParallaxEditor.EngineOrbit
             // the project file below.
             Utils.SaveUserInfo(new Utils.LocalUserInfo
             {
-                Author = coreMetadata2.Author,
-                Website = coreMetadata2.Website,
-                Socials = coreMetadata2.Socials,
-                SocialUrls = coreMetadata2.SocialUrls,
-                StoreLink = coreMetadata2.StoreLink
+                Author = coreMetadata.Author,
+                Website = coreMetadata.Website,
+                Socials = coreMetadata.Socials,
+                SocialUrls = coreMetadata.SocialUrls,
+                StoreLink = coreMetadata.StoreLink
             });
             // Title and Tags must be copied before SaveProject so that they reach the file.
-            projectMetadata.Title = coreMetadata2.Title;
-            projectMetadata.Tags = coreMetadata2.Tags;
+            projectMetadata.Title = coreMetadata.Title;
+            projectMetadata.Tags = coreMetadata.Tags;
 
             Utils.SaveProject(CurrentProjectPath, projectMetadata);
             // Saved is shown only once the snapshot and the project file are written.
@@ -193,14 +193,14 @@ namespace WinFormsParallaxEditor.EngineOrbit
         public void Export()
         {
             tabsManager.ApplyUIToOrbitProjectMetadata(projectMetadata, layers);
-            tabsManager.ApplyUIToMainProjectMetadata(coreMetadata2);
+            tabsManager.ApplyUIToMainProjectMetadata(coreMetadata);
 
             projectMetadata.OverlayPath = overlayManager?.CurrentOverlay?.FilePath;
             SyncCameraOrbitModeFromUI();
 
 
 
-            BinExportForm exportForm = new BinExportForm(layers, projectMetadata, coreMetadata2);
+            BinExportForm exportForm = new BinExportForm(layers, projectMetadata, coreMetadata);
             exportForm.ShowDialog();
         }
 
@@ -678,14 +678,14 @@ namespace WinFormsParallaxEditor.EngineOrbit
                     // Compile shaders — will throw if any shader fails to compile
                     ShaderManager.CompileAll();
                 }
-                catch (Exception sx)
+                catch (Exception ex)
                 {
                     // Show a friendly but detailed error once on first failure
                     if (!_shaderInitFailed)
                     {
                         _shaderInitFailed = true;
                         MessageBox.Show(
-                            $"Shader compile failed.\nRenderer: {renderer}\nOpenGL: {version}\nGLSL: {glsl}\n\n{sx.ToString()}",
+                            $"Shader compile failed.\nRenderer: {renderer}\nOpenGL: {version}\nGLSL: {glsl}\n\n{ex}",
                             "Shader Error", MessageBoxButtons.OK, MessageBoxIcon.Error);
                     }
                     // stop further rendering attempts this frame
@@ -779,10 +779,9 @@ namespace WinFormsParallaxEditor.EngineOrbit
                 return;
             }
 
-            // Width and height are floored at 1 so a collapsed control never divides by zero. They
-            // hold pixel sizes, not normalized coordinates.
-            float ndcX = Math.Max(1, glControl.Width);
-            float ndcY = Math.Max(1, glControl.Height);
+            // Width and height are floored at 1 so a collapsed control never divides by zero.
+            float viewWidth = Math.Max(1, glControl.Width);
+            float viewHeight = Math.Max(1, glControl.Height);
 
             // الإزاحة الخام النسبية
             float dx = e.X - _mouseStart.X;
@@ -790,8 +789,8 @@ namespace WinFormsParallaxEditor.EngineOrbit
 
             // Dividing by half the size makes a drag from the centre to the edge equal 1. For
             // example, on an 800 px wide view a 200 px drag gives 200 / 400 = 0.5.
-            _rawOffsetX = dx / (ndcX * 0.5f);
-            _rawOffsetY = dy / (ndcY * 0.5f);
+            _rawOffsetX = dx / (viewWidth * 0.5f);
+            _rawOffsetY = dy / (viewHeight * 0.5f);
 
             // حساب التنعيم Lerp
             if (projectMetadata.Camera.UseSmoothing)

@@ -41,10 +41,10 @@ namespace WinFormsParallaxEditor
             get { return _addLayerButton; }
         }
 
-        private TextBox _fovInputBox2;
+        private TextBox _fovInputBox;
         public TextBox FovInputBox
         {
-            get { return _fovInputBox2; }
+            get { return _fovInputBox; }
         }
         private CustomRoundedTextBox _animationSpeedInput;
         public CustomRoundedTextBox AnimationSpeedInput
@@ -216,10 +216,10 @@ namespace WinFormsParallaxEditor
             get {  return _overlayBlendModeDropdown; }
         }
 
-        private CheckBox _CustomCamera;
+        private CheckBox _customCameraCheckBox;
         public CheckBox CustomCameraCheckBox
         {
-            get { return _CustomCamera; } 
+            get { return _customCameraCheckBox; } 
         }
 
         private CustomRoundedTextBox _xCustomCamera;
@@ -242,9 +242,9 @@ namespace WinFormsParallaxEditor
         /// Entry i holds the start X, Y, Z and delay boxes for layer i. It is rebuilt by
         /// RefreshLayerPathsUI and read by ApplyUIToOrbitProjectMetadata.
         /// </summary>
-        private List<(CustomRoundedTextBox startX, CustomRoundedTextBox startY, CustomRoundedTextBox startZ, TextBox DelayBox)> _layerPathInputs = new List<(CustomRoundedTextBox startX, CustomRoundedTextBox startY, CustomRoundedTextBox startZ, TextBox textBox)>();
+        private List<(CustomRoundedTextBox startX, CustomRoundedTextBox startY, CustomRoundedTextBox startZ, TextBox delayBox)> _layerPathInputs = new List<(CustomRoundedTextBox startX, CustomRoundedTextBox startY, CustomRoundedTextBox startZ, TextBox delayBox)>();
         public NoNativeScrollPanel CustomLayerPathPanel { get { return _layerPathsPanel; } }
-        public IReadOnlyList<(CustomRoundedTextBox startX, CustomRoundedTextBox startY, CustomRoundedTextBox startZ, TextBox textBox)> LayerPathInputs { get { return _layerPathInputs; } }
+        public IReadOnlyList<(CustomRoundedTextBox startX, CustomRoundedTextBox startY, CustomRoundedTextBox startZ, TextBox delayBox)> LayerPathInputs { get { return _layerPathInputs; } }
 
         private CheckBox _enableEffectCheckBox;
         private CustomFlatComboBox _shaderEffectDropdown;
@@ -343,7 +343,7 @@ namespace WinFormsParallaxEditor
                 }
 
                 MainPanel = CreateMainPanel();
-                ShaderPanel = CreateSimplePanel($"Soon...");
+                ShaderPanel = CreateSimplePanel("Soon...");
                 EntryAnimPanel = CreateAnimPanel();
                 ExtrasPanel = CreateUserMetadataPanel();
                 ShowTab("Main");
@@ -487,13 +487,13 @@ namespace WinFormsParallaxEditor
             panel.Controls.Add(UIComponents.CreateCenteredRoundedButtonRow("Add layers", out _addLayerButton, DockStyle.Top));
 
 
-            DoubleBufferedPanel dumbPanel =new DoubleBufferedPanel
+            DoubleBufferedPanel spacerPanel =new DoubleBufferedPanel
             {
                 Dock = DockStyle.Top,
                 Height = 30,
                 BackColor = Color.Transparent,
             };
-            panel.Controls.Add(dumbPanel);
+            panel.Controls.Add(spacerPanel);
 
             // === Rounded Header Panel ===
             var headerPanel = new RoundedPanelDoubleBuffered
@@ -569,8 +569,8 @@ namespace WinFormsParallaxEditor
             // 300 px width matches the header.
             LayerList = new DoubleBufferedFlowLayoutPanel
             {
-                Location = new System.Drawing.Point(10, dumbPanel.Height + 80),
-                Size = new System.Drawing.Size(300, contentPanel.Height - AddLayerButton.Bottom - settingsPanel.Height - 20 - dumbPanel.Height - headerPanel.Height),
+                Location = new System.Drawing.Point(10, spacerPanel.Height + 80),
+                Size = new System.Drawing.Size(300, contentPanel.Height - AddLayerButton.Bottom - settingsPanel.Height - 20 - spacerPanel.Height - headerPanel.Height),
                 AutoScroll = true,
                 
                 FlowDirection = FlowDirection.TopDown,
@@ -585,7 +585,7 @@ namespace WinFormsParallaxEditor
             // gap.
             contentPanel.Resize += (s, e) =>
             {
-                LayerList.Size = new System.Drawing.Size(300, contentPanel.Height - AddLayerButton.Bottom - settingsPanel.Height - 20 - dumbPanel.Height - headerPanel.Height);
+                LayerList.Size = new System.Drawing.Size(300, contentPanel.Height - AddLayerButton.Bottom - settingsPanel.Height - 20 - spacerPanel.Height - headerPanel.Height);
             };
             
             contentPanel.Controls.Add(LayerList);
@@ -862,7 +862,7 @@ namespace WinFormsParallaxEditor
             cameraStartPanel.BackColor = Color.Transparent;
 
             // Checkbox for Use custom camera path
-            settingsPanel.Controls.Add(UIComponents.CreateCheckboxRow("Enable Custom Camera Path", out _CustomCamera, false));
+            settingsPanel.Controls.Add(UIComponents.CreateCheckboxRow("Enable Custom Camera Path", out _customCameraCheckBox, false));
 
             // Input: Animation Speed (ms)
             settingsPanel.Controls.Add(UIComponents.CreateLabeledSingleInputRow("Speed (ms):", out _animationSpeedInput, out _animationSpeedInputContainer, "1000"));
@@ -880,12 +880,12 @@ namespace WinFormsParallaxEditor
             settingsPanel.ResumeLayout(false);
 
             // Disable camerastart
-            _CustomCamera.CheckedChanged += (s, e) => { 
-                cameraStartPanel.Enabled = _CustomCamera.Checked;
+            _customCameraCheckBox.CheckedChanged += (s, e) => { 
+                cameraStartPanel.Enabled = _customCameraCheckBox.Checked;
             };
             // Synced once here because the handler only runs on later changes. The start row
             // begins disabled since the box starts unchecked.
-            cameraStartPanel.Enabled = _CustomCamera.Checked;
+            cameraStartPanel.Enabled = _customCameraCheckBox.Checked;
             // === Finish Up ===
 
             panel.Controls.Add(shadersPanel);
@@ -1239,8 +1239,8 @@ namespace WinFormsParallaxEditor
             // Camera settings
             metadata.Camera.FOV = FovTrackbar.Value;
 
-            float sx;
-            metadata.Camera.SmoothFactor = float.TryParse(SmoothingFactorInput.Text, out sx) ? sx : 0.3f;
+            float smoothing;
+            metadata.Camera.SmoothFactor = float.TryParse(SmoothingFactorInput.Text, out smoothing) ? smoothing : 0.3f;
 
             float fx, fy;
             metadata.Camera.FactorX = float.TryParse(XFactorInput.Text, out fx) ? fx : 1f;
@@ -1318,8 +1318,8 @@ namespace WinFormsParallaxEditor
             {
                 var (boxX, boxY, boxZ, boxDelay) = _layerPathInputs[i];
 
-                float sx2, sy, sz;
-                float.TryParse(boxX.Text, out sx2);
+                float sx, sy, sz;
+                float.TryParse(boxX.Text, out sx);
                 float.TryParse(boxY.Text, out sy);
                 float.TryParse(boxZ.Text, out sz);
                 int delay;
@@ -1327,7 +1327,7 @@ namespace WinFormsParallaxEditor
 
                 metadata.Animation.CustomLayerPaths.Add(new LayerPathSettings
                 {
-                    StartX = sx2,
+                    StartX = sx,
                     StartY = sy,
                     StartZ = sz,
                     DelayMs = delay

@@ -34,7 +34,7 @@ namespace WinFormsParallaxEditor.Tests
                 tabs.LayerPathInputs[0].startX.Text = "4";
                 tabs.LayerPathInputs[1].startX.Text = "-6";
                 tabs.LayerPathInputs[1].startZ.Text = "2";
-                tabs.LayerPathInputs[1].textBox.Text = "3000";
+                tabs.LayerPathInputs[1].delayBox.Text = "3000";
                 tabs.CustomCameraCheckBox.Checked = true;
                 tabs.XCustomCameraInput.Text = "2";
                 tabs.ZCustomCameraInput.Text = "5";

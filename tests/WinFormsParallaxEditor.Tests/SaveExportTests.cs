@@ -38,7 +38,7 @@ namespace WinFormsParallaxEditor.Tests
                 tabs.XFactorInput.Text = "2";
                 tabs.CustomLayerCheckbox.Checked = true;
                 tabs.LayerPathInputs[1].startY.Text = "3";
-                tabs.LayerPathInputs[1].textBox.Text = "250";
+                tabs.LayerPathInputs[1].delayBox.Text = "250";
                 tabs.EaseDropdown.SelectedItem = "Ease Out Back";
                 tabs.ShaderEffectDropdown.SelectedItem = "Glitch";
                 tabs.TitleTextBox.Text = "Sky";
@@ -77,12 +77,12 @@ namespace WinFormsParallaxEditor.Tests
                 Assert.Equal(("Sky", "a, b", "Ann"), (tabs.TitleTextBox.Text, tabs.TagsTextBox.Text, tabs.AuthorTextBox.Text));
                 Assert.Equal("@ann", tabs.SocialTextBoxes["Instagram"].Text);
                 Assert.Equal("https://example.com/ann", tabs.SocialUrlTextBoxes["Instagram"].Text);
-                Assert.Equal(("3", "250"), (tabs.LayerPathInputs[1].startY.Text, tabs.LayerPathInputs[1].textBox.Text));
+                Assert.Equal(("3", "250"), (tabs.LayerPathInputs[1].startY.Text, tabs.LayerPathInputs[1].delayBox.Text));
 
                 // A layer added after reopening keeps the loaded paths.
                 Ui.Get<LayerManager>(editor, "layerManager").AddLayerEntry(red);
                 Assert.Equal(3, tabs.LayerPathInputs.Count);
-                Assert.Equal(("3", "250"), (tabs.LayerPathInputs[1].startY.Text, tabs.LayerPathInputs[1].textBox.Text));
+                Assert.Equal(("3", "250"), (tabs.LayerPathInputs[1].startY.Text, tabs.LayerPathInputs[1].delayBox.Text));
             }
         }
 

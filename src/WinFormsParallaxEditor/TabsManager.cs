@@ -581,7 +581,7 @@ namespace WinFormsParallaxEditor
 
             // The height given at construction is computed before docking has sized contentPanel,
             // so it is recomputed on every resize. The list gets what is left after the Add layers
-            // button, the 335 px settings panel, the 30 px spacer, the 25 px header and a 20 px
+            // button, the 424 px settings panel, the 30 px spacer, the 25 px header and a 20 px
             // gap.
             contentPanel.Resize += (s, e) =>
             {

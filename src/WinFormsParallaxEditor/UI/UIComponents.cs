@@ -24,13 +24,13 @@ namespace WinFormsParallaxEditor.UI
         {
             // The trimmed text is what gets validated, so " 3 " counts as 3 while the box itself
             // keeps the spaces.
-            var abstractValue = box.Text.Trim();
+            var trimmedText = box.Text.Trim();
             var valid = true;
             bool useWarningInsteadOfFalse = false;
             // The empty check runs before either validator, so with acceptEmpty set neither
             // validator ever sees an empty string. Without acceptEmpty, an empty box under
             // floatValidator fails TryParse and turns red.
-            if (acceptEmpty && string.IsNullOrEmpty(abstractValue))
+            if (acceptEmpty && string.IsNullOrEmpty(trimmedText))
             {
                 valid = true;
             }
@@ -39,7 +39,7 @@ namespace WinFormsParallaxEditor.UI
                 // float.TryParse uses the current culture, so the decimal separator the user must
                 // type follows the Windows regional settings. "1.5" and "1,5" parse differently
                 // across cultures.
-                if (float.TryParse(abstractValue, out float floatParsed))
+                if (float.TryParse(trimmedText, out float floatParsed))
                 {
                     valid = floatValidator(floatParsed);
                     // An out-of-range number is only a warning. valid is forced back to true and
@@ -58,7 +58,7 @@ namespace WinFormsParallaxEditor.UI
             }
             else if (stringValidator != null)
             {
-                valid = stringValidator(abstractValue);
+                valid = stringValidator(trimmedText);
             }
 
             // Both are painted because the box sits centred inside its container. Painting only
@@ -139,7 +139,7 @@ namespace WinFormsParallaxEditor.UI
         /// takes. The 115-pixel label column matches the other rounded rows so their labels line
         /// up.
         /// </summary>
-        public static DoubleBufferedPanel CreateLabeledSingleInputRow(string labelText, out CustomRoundedTextBox textBox, out RoundedPanelDoubleBuffered dbpanel, string defaultValue = "0")
+        public static DoubleBufferedPanel CreateLabeledSingleInputRow(string labelText, out CustomRoundedTextBox textBox, out RoundedPanelDoubleBuffered inputContainer, string defaultValue = "0")
         {
             var panel = new DoubleBufferedPanel { Height = 28, Dock = DockStyle.Top };
 
@@ -188,7 +188,7 @@ namespace WinFormsParallaxEditor.UI
             table.Controls.Add(container, 1, 0);
 
             panel.Controls.Add(table);
-            dbpanel = container;
+            inputContainer = container;
             return panel;
         }
         /// <summary>
@@ -737,8 +737,8 @@ namespace WinFormsParallaxEditor.UI
            string labelText,
            out CustomRoundedTextBox textBoxX,
            out CustomRoundedTextBox textBoxY,
-           out RoundedPanelDoubleBuffered tbxpanel,
-           out RoundedPanelDoubleBuffered tbypanel,
+           out RoundedPanelDoubleBuffered inputContainerX,
+           out RoundedPanelDoubleBuffered inputContainerY,
            string defaultValueX = "0",
            string defaultValueY = "0")
         {
@@ -824,8 +824,8 @@ namespace WinFormsParallaxEditor.UI
             table.Controls.Add(containerY, 4, 0);
 
             panel.Controls.Add(table);
-            tbxpanel = containerX;
-            tbypanel = containerY;
+            inputContainerX = containerX;
+            inputContainerY = containerY;
             return panel;
         }
         /// <summary>
@@ -837,8 +837,8 @@ namespace WinFormsParallaxEditor.UI
             out CheckBox mainCheckBox,
             out CustomRoundedTextBox textBoxX,
             out CustomRoundedTextBox textBoxY,
-            out RoundedPanelDoubleBuffered tbxpanel,
-            out RoundedPanelDoubleBuffered tbypanel,
+            out RoundedPanelDoubleBuffered inputContainerX,
+            out RoundedPanelDoubleBuffered inputContainerY,
             string defaultValueX = "0",
             string defaultValueY = "0")
         {
@@ -932,8 +932,8 @@ namespace WinFormsParallaxEditor.UI
             table.Controls.Add(containerY, 4, 0);
 
             panel.Controls.Add(table);
-            tbxpanel = containerX;
-            tbypanel = containerY;
+            inputContainerX = containerX;
+            inputContainerY = containerY;
             return panel;
         }
         /// <summary>

@@ -72,7 +72,7 @@ namespace WinFormsParallaxEditor.Tests
                 var layers = Ui.Get<List<LayerData>>(editor, "layers");
 
                 // A depth typed into the row is the live depth, which orbiting around the layer and Save use.
-                layers[0].InputBox.Text = "7.5";
+                layers[0].DepthBox.Text = "7.5";
                 tabs.OrbitComboBox.SelectedIndex = 0;
                 Assert.Equal(-7.5f, Ui.Get<OrbitProjectMetadata>(editor, "projectMetadata").Camera.PivotZ);
                 Ui.Menu(form, "Save");

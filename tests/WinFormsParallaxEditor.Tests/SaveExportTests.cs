@@ -31,7 +31,7 @@ namespace WinFormsParallaxEditor.Tests
                 var layerManager = Ui.Get<LayerManager>(editor, "layerManager");
                 layerManager.AddLayerEntry(red);
                 layerManager.AddLayerEntry(blue);
-                Ui.Get<List<LayerData>>(editor, "layers")[1].InputBox.Text = "12.5";
+                Ui.Get<List<LayerData>>(editor, "layers")[1].DepthBox.Text = "12.5";
                 Ui.Find<ComboBox>(tabs.LayerList.Controls[1], c => c.Items.Contains("Screen")).SelectedItem = "Screen";
                 tabs.FovTrackbar.Value = 60;
                 tabs.SceneColorInput.Text = "#336699";

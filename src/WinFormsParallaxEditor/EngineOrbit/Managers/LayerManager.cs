@@ -224,7 +224,7 @@ namespace WinFormsParallaxEditor.EngineOrbit.Managers
             var data = new LayerData
             {
                 FilePath = assetFilePath,
-                InputBox = depthBox,
+                DepthBox = depthBox,
                 ScaleBox = scaleBox,
                 Bitmap = bitmap,
                 TextureId = textureId,

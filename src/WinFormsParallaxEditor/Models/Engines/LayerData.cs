@@ -16,7 +16,7 @@ namespace WinFormsParallaxEditor.Models.Engines
         public float StoredDepth { get; set; }
         public float StoredScale { get; set; }
 
-        [JsonIgnore] public CustomRoundedTextBox InputBox { get; set; }
+        [JsonIgnore] public CustomRoundedTextBox DepthBox { get; set; }
         [JsonIgnore] public CustomRoundedTextBox ScaleBox { get; set; }
         [JsonIgnore] public Bitmap Bitmap { get; set; }
         [JsonIgnore] public int TextureId { get; set; }
@@ -28,7 +28,7 @@ namespace WinFormsParallaxEditor.Models.Engines
         /// The live depth: the number in the layer row's depth box, or StoredDepth when the layer
         /// has no row or the box does not hold a number.
         /// </summary>
-        [JsonIgnore] public float Depth => ReadBox(InputBox, StoredDepth);
+        [JsonIgnore] public float Depth => ReadBox(DepthBox, StoredDepth);
 
         /// <summary>The live scale, read the same way from the scale box.</summary>
         [JsonIgnore] public float Scale => ReadBox(ScaleBox, StoredScale);

@@ -186,7 +186,7 @@ namespace WinFormsParallaxEditor
                 if (e.Button == MouseButtons.Left)
                 {
                     NativeMethods.ReleaseCapture();
-                    NativeMethods.SendMessage(this.Handle, 0xA1, (IntPtr)0x2, IntPtr.Zero);
+                    NativeMethods.SendMessage(this.Handle, NativeMethods.WM_NCLBUTTONDOWN, (IntPtr)NativeMethods.HTCAPTION, IntPtr.Zero);
                 }
             };
 

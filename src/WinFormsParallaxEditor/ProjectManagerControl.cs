@@ -68,7 +68,7 @@ namespace WinFormsParallaxEditor
             var lblEngine = new Label { Text = "Select Engine:", Left = 10, Top = 70, Width = 100, ForeColor = Color.White };
             orbitSelectorPanel = CreateEngineSelectorPanel("Orbit", 10, 100);
             depthSelectorPanel = CreateEngineSelectorPanel("Depth", 150, 100);
-      // 2) Create a panel to hold previews
+      // Create a panel to hold previews
 rightPanel = new DoubleBufferedPanel
 {
     Dock = DockStyle.Fill, // Take up the remainder

@@ -250,7 +250,7 @@ namespace WinFormsParallaxEditor.Managers
 
         vec4 color = vec4(r, g, b, texColor.a);
 
-        // ✅ Now that `color` and `distortedUV` exist, it's safe to use them
+        // Now that `color` and `distortedUV` exist, it's safe to use them
         if (u_ScanlineIntensity > 0.001) {
             float scanline = sin((distortedUV.y + u_Time * 0.5) * u_Resolution.y * 1.5);
             color.rgb -= scanline * u_ScanlineIntensity * 0.03;

@@ -772,8 +772,7 @@ namespace WinFormsParallaxEditor
             {
                 // Dragging the custom bar drives the panel; Value is used directly as the positive
                 // scroll offset.
-                int scrollTo = customVScrollBar.Value;
-                _layerPathsPanel.AutoScrollPosition = new Point(0, scrollTo);
+                _layerPathsPanel.AutoScrollPosition = new Point(0, customVScrollBar.Value);
             };
 
             _layerPathsPanel.Scroll += (s, e) =>

@@ -259,8 +259,6 @@ namespace WinFormsParallaxEditor.EngineOrbit
 
         void InitializeUI()
         {
-            Bitmap background = RalsaZo.Properties.Resources.bgsplash2; // directly from .resx
-
             tabsManager = new TabsManager();
             // The mode requests 32-bit colour, a 24-bit depth buffer, no stencil and 4 samples,
             // with a 3.2 context below.
@@ -722,15 +720,13 @@ namespace WinFormsParallaxEditor.EngineOrbit
                 // The dropdown order must match this mapping: 1 Add, 2 Multiply, 3 Screen, and
                 // index 0 or any other value Normal. The result is written into the metadata on
                 // every frame, so Save sees the current choice.
-                BlendMode selectedBlendMode = selectedIndex switch
+                projectMetadata.OverlayBlendMode = selectedIndex switch
                 {
                     1 => BlendMode.Add,
                     2 => BlendMode.Multiply,
                     3 => BlendMode.Screen,
                     _ => BlendMode.Normal
                 };
-
-                projectMetadata.OverlayBlendMode = selectedBlendMode;
             }
                 // The scene colour is passed on every frame, so colour edits show without calling
                 // GL.ClearColor again.
@@ -1062,16 +1058,11 @@ namespace WinFormsParallaxEditor.EngineOrbit
             {
                 var c = ColorTranslator.FromHtml(hex);
 
-                float a = c.A / 255f;
-                float r = c.R / 255f;
-                float g = c.G / 255f;
-                float b = c.B / 255f;
-
                 // Save into the control's fields (not projectMetadata)
-                _sceneColorR = r;
-                _sceneColorG = g;
-                _sceneColorB = b;
-                _sceneColorA = a;
+                _sceneColorR = c.R / 255f;
+                _sceneColorG = c.G / 255f;
+                _sceneColorB = c.B / 255f;
+                _sceneColorA = c.A / 255f;
 
                 // Tell OpenGL view to redraw with new color
                 glControl.Invalidate();
